@@ -4,7 +4,7 @@ namespace CalleRio.Core.Models;
 /// Result of evaluating <see cref="PlatformCapabilityProfile"/> with the explicit guardrails
 /// in <see cref="Rules.TuningRecommendationRules"/>.
 /// </summary>
-public sealed class TuningIntelligenceResult
+public sealed partial class TuningIntelligenceResult
 {
     public required PlatformCapabilityProfile Profile { get; init; }
     public required string OverallSummary { get; init; }
@@ -12,7 +12,6 @@ public sealed class TuningIntelligenceResult
     /// Messages are already de-duplicated by exact text, in the order the rules added them.
     /// </summary>
     public required IReadOnlyList<string> Recommendations { get; init; }
-    public required IReadOnlyList<string> Unknowns { get; init; }
     /// <summary>
     /// Copied from the profile rather than taken from the clock, so it matches the time the profile
     /// was built.

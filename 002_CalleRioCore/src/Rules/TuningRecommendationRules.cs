@@ -1,4 +1,5 @@
 using CalleRio.Core.Models;
+using TemperatureDetection = CalleRio.Core.Models.DetectionMethod;
 
 namespace CalleRio.Core.Rules;
 

@@ -83,10 +83,10 @@ public sealed class GpuVendorIntelligenceService(
         var officialSource = OfficialSourceRegistry.TryResolve(vendorName);
 
         var evaluatedAt = DateTimeOffset.Now;
-        var compute = GpuComputeReadinessRules.Build(vendor, adapter, cuda, rocm);
+        var compute = GpuComputeReadinessRules.Build(vendor, adapter, cuda, rocm, driverHealth: null);
         // No limitation or driver health data is supplied here, so those inputs are null.
         var (opportunities, unknowns) = OptimizationOpportunityRules.Evaluate(
-            telemetry, limitation: null, cuda, rocm, driverHealth: null, evaluatedAt: evaluatedAt);
+            telemetry, performanceContext: null, cuda, rocm, gpuDriverHealth: null, now: evaluatedAt);
 
         return new GpuVendorIntelligenceResult
         {

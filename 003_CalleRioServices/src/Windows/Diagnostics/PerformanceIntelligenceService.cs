@@ -1,6 +1,5 @@
 using System.Linq;
 using CalleRio.Core.Abstractions;
-using CalleRio.Core.Logging;
 using CalleRio.Core.Models;
 using CalleRio.Core.Rules;
 

@@ -124,13 +124,13 @@ public sealed class StorageDiagnosticModule : IDiagnosticModule
             findings.Add(StorageDiagnosticRules.EvaluatePerformance(
                 disk.DeviceId,
                 label,
-                benchmark: null,
+                result: null,
                 currentLink: disk.Link.CurrentLink,
                 currentLinkDetection: disk.Link.CurrentLinkDetection,
                 busType: disk.BusType,
                 health: disk.Health,
                 freePercent: FreePercent(disk),
-                busy: null,
+                backgroundLoadDetected: null,
                 now: now));
 
             // Capacity (one finding per partition).

@@ -133,7 +133,7 @@ public sealed class TuningCapabilityService : ITuningCapabilityProvider
         {
             // The reader reports its own detection method, which is kept as given rather than
             // inferred from whether a value exists.
-            var (storageTemp, storageMethod) = _storageTemperatureReader.TryGetTemperatureCelsius();
+            var (storageTemp, storageMethod) = _storageTemperatureReader.TryGetTemperatureCelsius(physicalDriveIndex: 0);
             storageThermal = new ThermalReading { Source = ThermalSource.Storage, Celsius = storageTemp, Detection = storageMethod };
         }
         catch (Exception ex) { _logger.Warning("Advanced Tuning could not read storage temperature.", ("error", ex.Message)); }
