@@ -136,11 +136,11 @@ public partial class BiosViewModel : ObservableObject
         _ = _syncService.SyncBiosHistoryAsync(
             manufacturer: snapshot.SystemManufacturer ?? snapshot.BaseboardManufacturer,
             model: snapshot.SystemModel ?? snapshot.BaseboardModel,
-            biosRawVersion: snapshot.BiosVersionRaw,
-            biosReleaseDate: snapshot.BiosReleaseDate.HasValue ? DateOnly.FromDateTime(snapshot.BiosReleaseDate.Value) : null,
-            firmwareMode: snapshot.FirmwareMode.ToString(),
+            version: snapshot.BiosVersionRaw,
+            biosDate: snapshot.BiosReleaseDate.HasValue ? DateOnly.FromDateTime(snapshot.BiosReleaseDate.Value) : null,
+            uefiState: snapshot.FirmwareMode.ToString(),
             secureBootState: snapshot.SecureBootState.ToString(),
-            tpmPresence: snapshot.TpmPresence.ToString());
+            tpmStatus: snapshot.TpmPresence.ToString());
     }
 
     [RelayCommand]

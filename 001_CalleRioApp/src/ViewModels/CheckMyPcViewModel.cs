@@ -32,6 +32,11 @@ public partial class CheckMyPcViewModel : ObservableObject
     [ObservableProperty]
     private DiagnosticRunResult? result;
 
+    /// <summary>
+    /// The health score is shown only while its feature flag is on and the run computed one.
+    /// </summary>
+    public bool ShowHealthScore => _featureFlags.IsEnabled(FeatureFlagKeys.HealthScore) && Result?.HealthScore is not null;
+
     partial void OnIsRunningChanged(bool value)
     {
         RunCommand.NotifyCanExecuteChanged();

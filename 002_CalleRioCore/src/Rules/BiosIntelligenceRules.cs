@@ -213,4 +213,32 @@ public static class BiosIntelligenceRules
             ? (BiosHealthStatus.Attention, reasons)
             : (BiosHealthStatus.Good, reasons);
     }
+
+    /// <summary>
+    /// The user-started official source check: resolves the identified manufacturer against the
+    /// offline registry and recomputes the update state and health on top of the collected result.
+    /// </summary>
+    public static BiosIntelligenceResult ApplySourceVerification(BiosIntelligenceResult result)
+    {
+        var official = OfficialSourceRegistry.TryResolve(result.Manufacturer.Manufacturer);
+        var updateState = EvaluateUpdateState(result.Snapshot.BiosVersionRaw, official, result.OfficialVersionRaw);
+        var hasVersionInfo = !string.IsNullOrWhiteSpace(result.Snapshot.BiosVersionRaw) || result.Snapshot.BiosReleaseDate is not null;
+        var (health, reasons) = EvaluateHealth(hasVersionInfo, result.ModelMatched, updateState);
+
+        return new BiosIntelligenceResult
+        {
+            Snapshot = result.Snapshot,
+            Manufacturer = result.Manufacturer,
+            Health = health,
+            HealthReasons = reasons,
+            AgeDescription = result.AgeDescription,
+            ModelMatched = result.ModelMatched,
+            ModelMatchEvidence = result.ModelMatchEvidence,
+            SourceVerification = official is null ? SourceVerificationState.InstalledMetadataOnly : SourceVerificationState.OfficialSourceAvailable,
+            OfficialSource = official!,
+            UpdateState = updateState,
+            OfficialVersionRaw = result.OfficialVersionRaw,
+            EvaluatedAt = result.EvaluatedAt
+        };
+    }
 }
