@@ -69,6 +69,8 @@ public partial class App : System.Windows.Application
                 activationWindow.Close();
             };
 
+            // Closing the activation window must not end the app before the shell opens.
+            ShutdownMode = ShutdownMode.OnExplicitShutdown;
             // Blocks until the activation window closes, so the check below sees the final result.
             activationWindow.ShowDialog();
 
@@ -87,6 +89,7 @@ public partial class App : System.Windows.Application
     {
         var shellVm = _services!.GetRequiredService<ShellViewModel>();
         MainWindow = new CalleRio.App.Views.MainWindow { DataContext = shellVm };
+        ShutdownMode = ShutdownMode.OnMainWindowClose;
         MainWindow.Show();
     }
 

@@ -3,6 +3,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
 using CalleRio.App.ViewModels;
+using CalleRio.Core.Abstractions;
+using CalleRio.Core.Models;
+using CalleRio.Services.Local;
 using CalleRio.Services.DI;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -34,7 +37,9 @@ public sealed class TestHost : IDisposable
         BaseAddress = $"http://127.0.0.1:{port}/";
         _listener.Prefixes.Add(BaseAddress);
         _listener.Start();
-        _ = ServeAsync(backendStatus, backendBody);
+        BackendStatus = backendStatus;
+        BackendBody = backendBody;
+        _ = ServeAsync();
         Environment.SetEnvironmentVariable("CALLERIO_API_BASE_ADDRESS", BaseAddress);
 
         var services = new ServiceCollection();
@@ -46,6 +51,10 @@ public sealed class TestHost : IDisposable
     public string DataFolder { get; }
     public string BaseAddress { get; }
     public ServiceProvider Services { get; }
+
+    /// <summary>What the backend answers from now on.</summary>
+    public HttpStatusCode BackendStatus { get; set; }
+    public string BackendBody { get; set; }
 
     /// <summary>Requests the backend received: path, headers and body.</summary>
     public List<(string Path, string? Authorization, string? IdempotencyKey, string Body)> Requests { get; } = [];
@@ -76,7 +85,7 @@ public sealed class TestHost : IDisposable
         services.AddSingleton<SettingsViewModel>();
     }
 
-    private async Task ServeAsync(HttpStatusCode status, string body)
+    private async Task ServeAsync()
     {
         while (_listener.IsListening)
         {
@@ -89,12 +98,29 @@ public sealed class TestHost : IDisposable
             {
                 Requests.Add((context.Request.Url!.AbsolutePath, context.Request.Headers["Authorization"], context.Request.Headers["Idempotency-Key"], requestBody));
             }
-            context.Response.StatusCode = (int)status;
+            context.Response.StatusCode = (int)BackendStatus;
             context.Response.ContentType = "application/json";
-            var bytes = Encoding.UTF8.GetBytes(body);
+            var bytes = Encoding.UTF8.GetBytes(BackendBody);
             await context.Response.OutputStream.WriteAsync(bytes);
             context.Response.Close();
         }
+    }
+
+    /// <summary>
+    /// Writes the state an activation with the backend leaves: a token and the backend's device id.
+    /// </summary>
+    public async Task ActivateWithBackendAsync()
+    {
+        var store = Get<LocalStateStore>();
+        store.Save(store.Load() with
+        {
+            IsActivated = true,
+            AccessToken = "test-token",
+            Customer = new CustomerProfile { Name = "Asha Rao", Mobile = "9876543210" },
+            Device = new DeviceIdentity { DeviceId = "d1", ComputerName = "PC", InstallationId = "i1", BackendDeviceId = Guid.NewGuid().ToString() },
+            Engineer = new EngineerInfo { Name = "Ravi", Phone = "+91 98765 43210", WhatsAppNumber = "+91 98765 43210" }
+        });
+        await Get<IActivationService>().InitializeAsync();
     }
 
     /// <summary>Waits for a fire-and-forget call to finish, up to five seconds.</summary>

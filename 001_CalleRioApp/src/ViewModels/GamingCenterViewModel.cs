@@ -62,11 +62,11 @@ public partial class GamingCenterViewModel : ObservableObject
     public GpuIntelligenceViewModel GpuIntelligenceCard { get; }
 
     /// <summary>
-    /// Only the first Display-class device is used, so on a machine with several display adapters
+    /// Only the first Graphics-class device is used, so on a machine with several display adapters
     /// the others are not shown. The result is null until the driver inventory loads.
     /// </summary>
     public DriverDeviceInfo? GraphicsDriverInfo =>
-        DriversCard.Inventory?.Devices.FirstOrDefault(d => d.DeviceClass == DriverDeviceClass.Display);
+        DriversCard.Inventory?.Devices.FirstOrDefault(d => d.DeviceClass == DriverDeviceClass.Graphics);
 
     public BiosHealthStatus? BiosStatus => BiosCard.Result?.Health;
     public string? TuningSummary => TuningCard.Result?.OverallSummary;

@@ -59,10 +59,10 @@ public partial class GpuIntelligenceViewModel : ObservableObject
                 return;
             }
 
-            // Uses the first Display-class device from the drivers card; driverHealth is null if
-            // that card has no inventory yet or lists no display device.
+            // Uses the first Graphics-class device from the drivers card; driverHealth is null if
+            // that card has no inventory yet or lists no graphics device.
             var driverHealth = DriversCard.Inventory?.Devices
-                .FirstOrDefault(d => d.DeviceClass == DriverDeviceClass.Display)?.Health;
+                .FirstOrDefault(d => d.DeviceClass == DriverDeviceClass.Graphics)?.Health;
 
             // Null when the performance card has no session result, so the rules run without
             // session context.
