@@ -30,11 +30,13 @@ public class SyncTests
     }
 
     [Fact]
-    public async Task The_queue_backs_off_after_a_failure_and_keeps_everything_without_a_token()
+    public async Task Nothing_is_sent_without_activation_and_a_token_and_a_failed_item_backs_off()
     {
         using var host = new TestHost(backendStatus: HttpStatusCode.BadGateway);
         var queue = host.Get<ISyncQueueStore>();
         var drain = host.Get<ISyncQueueDrainService>();
+        await host.Get<IDeviceSyncService>().SyncServiceRequestAsync("Other", "Not activated yet", "Normal");
+        Assert.Empty(queue.GetAll());
         queue.Enqueue(SyncItemType.ServiceRequest, "key-1", """{"RelativeUrl":"api/v1/service-requests","BodyJson":"{}"}""");
 
         await drain.DrainAsync();

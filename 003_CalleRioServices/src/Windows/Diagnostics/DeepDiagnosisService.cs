@@ -54,8 +54,9 @@ public sealed class DeepDiagnosisService : IDeepDiagnosisService
         // The "N" format gives 32 hex digits with no hyphens.
         var runId = Guid.NewGuid().ToString("N");
         var startedAt = DateTimeOffset.Now;
-        // Every category is recorded as requested, including on cancelled or failed sessions.
-        var categoriesRequested = Enum.GetValues<DiagnosticCategory>();
+        // Every category is recorded as requested, including on cancelled or failed sessions. An
+        // alias name gives its value again, so each value is kept once.
+        var categoriesRequested = Enum.GetValues<DiagnosticCategory>().Distinct().ToArray();
         StoragePerformanceResult? perfResult = null;
 
         try
