@@ -344,11 +344,11 @@ public static class BottleneckDiagnosticRules
         }
 
         var activityHigh = context.StorageActivityPercent.Value >= HighStorageActivityPercent;
-        // The first cached storage finding with Attention or Warning severity is used. High live
+        // The first cached storage finding with Attention or Critical severity is used. High live
         // activity triggers a storage limitation only when such a finding exists. High activity
         // alone stays Informational.
         var cachedStorageProblem = context.CachedStorageFindings.FirstOrDefault(f =>
-            f.Severity is FindingSeverity.Attention or FindingSeverity.Warning);
+            f.Severity is FindingSeverity.Attention or FindingSeverity.Critical);
 
         if (activityHigh && cachedStorageProblem is not null)
         {
