@@ -5,9 +5,9 @@ namespace CalleRio.Tests.Core;
 
 public class GamingCenterRulesTests
 {
-    private static readonly DateTimeOffset Now = new(2025, 6, 1, 12, 0, 0, TimeSpan.Zero);
+    internal static readonly DateTimeOffset Now = new(2025, 6, 1, 12, 0, 0, TimeSpan.Zero);
 
-    private static DiagnosticFinding Finding(FindingSeverity severity, string description, string? recommendation = null) => new()
+    internal static DiagnosticFinding Finding(FindingSeverity severity, string description, string? recommendation = null) => new()
     {
         FindingId = description,
         Category = DiagnosticCategory.Processor,
@@ -21,7 +21,7 @@ public class GamingCenterRulesTests
         Source = "test"
     };
 
-    private static DiagnosticCategoryResult Category(DiagnosticCategory category, HealthStatus status, params DiagnosticFinding[] findings) =>
+    internal static DiagnosticCategoryResult Category(DiagnosticCategory category, HealthStatus status, params DiagnosticFinding[] findings) =>
         new() { Category = category, Status = status, Findings = findings };
 
     private static DiagnosticRunResult Run(params DiagnosticCategoryResult[] categories) =>

@@ -1,29 +1,11 @@
 using CalleRio.Core.Models;
 using CalleRio.Core.Rules;
+using static CalleRio.Tests.Core.GamingCenterRulesTests;
 
 namespace CalleRio.Tests.Core;
 
 public class GamingReadinessRulesTests
 {
-    private static readonly DateTimeOffset Now = new(2025, 6, 1, 12, 0, 0, TimeSpan.Zero);
-
-    private static DiagnosticFinding Finding(FindingSeverity severity, string description, string? recommendation = null) => new()
-    {
-        FindingId = description,
-        Category = DiagnosticCategory.Processor,
-        Title = "t",
-        Description = description,
-        Recommendation = recommendation,
-        Evidence = "e",
-        Confidence = ConfidenceLevel.Certain,
-        Severity = severity,
-        Timestamp = Now,
-        Source = "test"
-    };
-
-    private static DiagnosticCategoryResult Category(DiagnosticCategory category, HealthStatus status, params DiagnosticFinding[] findings) =>
-        new() { Category = category, Status = status, Findings = findings };
-
     private static GamingReadinessResult Evaluate(params DiagnosticCategoryResult[] categories) => GamingReadinessRules.Evaluate(
         new DiagnosticRunResult { OverallStatus = HealthStatus.Unknown, Categories = categories, CompletedAt = Now }, (1920, 1080, 144), Now);
 
