@@ -215,6 +215,12 @@ public static class BiosIntelligenceRules
     }
 
     /// <summary>
+    /// True when Windows reported the BIOS version or its release date.
+    /// </summary>
+    public static bool HasVersionInfo(BiosSnapshot snapshot) =>
+        !string.IsNullOrWhiteSpace(snapshot.BiosVersionRaw) || snapshot.BiosReleaseDate is not null;
+
+    /// <summary>
     /// The user-started official source check: resolves the identified manufacturer against the
     /// offline registry and recomputes the update state and health on top of the collected result.
     /// </summary>
@@ -222,8 +228,7 @@ public static class BiosIntelligenceRules
     {
         var official = OfficialSourceRegistry.TryResolve(result.Manufacturer.Manufacturer);
         var updateState = EvaluateUpdateState(result.Snapshot.BiosVersionRaw, official, result.OfficialVersionRaw);
-        var hasVersionInfo = !string.IsNullOrWhiteSpace(result.Snapshot.BiosVersionRaw) || result.Snapshot.BiosReleaseDate is not null;
-        var (health, reasons) = EvaluateHealth(hasVersionInfo, result.ModelMatched, updateState);
+        var (health, reasons) = EvaluateHealth(HasVersionInfo(result.Snapshot), result.ModelMatched, updateState);
 
         return new BiosIntelligenceResult
         {

@@ -93,8 +93,7 @@ public sealed class BiosInventoryService : IBiosInventoryService
         var manufacturer = BiosIntelligenceRules.IdentifyManufacturer(snapshot.BaseboardManufacturer, snapshot.SystemManufacturer, snapshot.BiosVendor);
         var (matched, matchEvidence) = BiosIntelligenceRules.EvaluateModelMatch(manufacturer, snapshot.BaseboardModel, snapshot.SystemModel);
         var updateState = BiosIntelligenceRules.EvaluateUpdateState(snapshot.BiosVersionRaw, officialSource: null, officialVersionRaw: null);
-        var hasVersionInfo = !string.IsNullOrWhiteSpace(snapshot.BiosVersionRaw) || snapshot.BiosReleaseDate is not null;
-        var (health, reasons) = BiosIntelligenceRules.EvaluateHealth(hasVersionInfo, matched, updateState);
+        var (health, reasons) = BiosIntelligenceRules.EvaluateHealth(BiosIntelligenceRules.HasVersionInfo(snapshot), matched, updateState);
 
         return Task.FromResult(new BiosIntelligenceResult
         {
