@@ -3,7 +3,7 @@ using CalleRio.Core.Models;
 namespace CalleRio.Core.Abstractions;
 
 /// <summary>
-/// The user-started, read-only sequential read test of one drive.
+/// The user-started sequential read test of one drive, read past the operating system's file cache.
 /// </summary>
 public interface IStoragePerformanceTestService
 {

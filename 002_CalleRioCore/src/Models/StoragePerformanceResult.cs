@@ -1,7 +1,7 @@
 namespace CalleRio.Core.Models;
 
 /// <summary>
-/// Outcome of the user-started, read-only sequential read test on one drive.
+/// Outcome of the user-started sequential read test on one drive.
 /// </summary>
 public sealed class StoragePerformanceResult
 {

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 using CalleRio.Core.Abstractions;
 using CalleRio.Core.Models;
 
@@ -6,15 +7,18 @@ namespace CalleRio.Services.Windows.Storage;
 
 /// <summary>
 /// Sequential read test of one drive: writes a 64 MB test file (in the temp folder when it is on
-/// that drive, otherwise in the drive's root), reads it back in 1 MB blocks until it ends or the
-/// time is up, and deletes it. The file was just written, so the read is usually answered in part
-/// or in full from the operating system's file cache, which can make the figure higher than the
-/// drive itself delivers.
+/// that drive, otherwise in the drive's root) straight through to the drive, reads it back in 1 MB
+/// blocks past the operating system's file cache until it ends or the time is up, and deletes it.
+/// The figure is the drive's own read speed.
 /// </summary>
 public sealed class StoragePerformanceTestService : IStoragePerformanceTestService
 {
     private const int BlockBytes = 1024 * 1024;
     private const int FileBlocks = 64;
+    // Unbuffered reads need a buffer aligned to the sector size; 4096 covers common drives.
+    private const int Alignment = 4096;
+    // FILE_FLAG_NO_BUFFERING: reads bypass the operating system's file cache.
+    private const FileOptions NoBuffering = (FileOptions)0x20000000;
     private static readonly TimeSpan DefaultDuration = TimeSpan.FromSeconds(5);
 
     private readonly IAppLogger _logger;
@@ -55,12 +59,15 @@ public sealed class StoragePerformanceTestService : IStoragePerformanceTestServi
     private async Task<double> MeasureAsync(string folder, TimeSpan duration, CancellationToken cancellationToken)
     {
         var path = Path.Combine(folder, $"CalleRio-read-test-{Guid.NewGuid():N}.tmp");
-        var buffer = new byte[BlockBytes];
-        Random.Shared.NextBytes(buffer);
+        var pinned = GC.AllocateArray<byte>(BlockBytes + Alignment, pinned: true);
+        var address = (long)Marshal.UnsafeAddrOfPinnedArrayElement(pinned, 0);
+        var buffer = pinned.AsMemory((int)((Alignment - address % Alignment) % Alignment), BlockBytes);
+        Random.Shared.NextBytes(buffer.Span);
         try
         {
-            // A buffer size of 0 turns off FileStream's own buffering; every call goes to the file.
-            await using (var writer = new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, 0, FileOptions.Asynchronous))
+            // A buffer size of 0 turns off FileStream's own buffering; every call goes to the file,
+            // and write-through puts the data on the drive before the timing starts.
+            await using (var writer = new FileStream(path, FileMode.CreateNew, FileAccess.Write, FileShare.None, 0, FileOptions.Asynchronous | FileOptions.WriteThrough))
             {
                 for (var i = 0; i < FileBlocks; i++)
                 {
@@ -70,7 +77,7 @@ public sealed class StoragePerformanceTestService : IStoragePerformanceTestServi
 
             long bytesRead = 0;
             var stopwatch = Stopwatch.StartNew();
-            await using (var reader = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None, 0, FileOptions.Asynchronous | FileOptions.SequentialScan))
+            await using (var reader = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None, 0, FileOptions.Asynchronous | NoBuffering))
             {
                 int read;
                 while (stopwatch.Elapsed < duration
