@@ -69,6 +69,7 @@ public sealed partial class DashboardViewModel : ObservableObject
     private BrandConfiguration branding = null!;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(WelcomeName))]
     private CustomerProfile? customer;
 
     [ObservableProperty]

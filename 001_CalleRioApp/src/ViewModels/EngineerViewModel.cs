@@ -13,6 +13,8 @@ public partial class EngineerViewModel : ObservableObject
     private readonly IAppLogger _logger;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(CallCommand))]
+    [NotifyCanExecuteChangedFor(nameof(WhatsAppCommand))]
     private EngineerInfo engineer;
 
     public EngineerViewModel(ICustomerContext customerContext, IAppLogger logger)
@@ -25,8 +27,7 @@ public partial class EngineerViewModel : ObservableObject
     }
 
     /// <summary>
-    /// CanCall is only re-checked when CallCommand.NotifyCanExecuteChanged is raised; changing
-    /// Engineer alone does not refresh the button state.
+    /// CanCall is re-checked whenever Engineer changes, so the button follows the context.
     /// </summary>
     [RelayCommand(CanExecute = nameof(CanCall))]
     private void Call() => TryOpen($"tel:{Engineer.Phone}");

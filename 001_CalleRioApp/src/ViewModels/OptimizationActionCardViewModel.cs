@@ -47,10 +47,20 @@ public partial class OptimizationActionCardViewModel : ObservableObject
         IsApplying = true;
         try
         {
-            // Exceptions from the handler are not caught here; the finally still resets
-            // IsApplying.
             var applied = await _applyHandler(CancellationToken.None).ConfigureAwait(true);
             Result = applied;
+        }
+        catch (Exception ex)
+        {
+            // A handler that throws (an IO error, for example) is shown as a failed result, which
+            // also leaves the action open for a retry.
+            Result = new OptimizationResult
+            {
+                ActionId = Action.Id,
+                Status = OptimizationResultStatus.Failed,
+                Error = ex.Message,
+                Timestamp = DateTimeOffset.Now,
+            };
         }
         finally
         {

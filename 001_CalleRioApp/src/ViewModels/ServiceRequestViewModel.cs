@@ -25,7 +25,9 @@ public partial class ServiceRequestViewModel : ObservableObject
     [NotifyCanExecuteChangedFor(nameof(SubmitCommand))]
     private string description = string.Empty;
 
-    [ObservableProperty] private bool isSubmitted;
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(SubmitCommand))]
+    private bool isSubmitted;
     [ObservableProperty] private string? confirmationMessage;
 
     public ServiceRequestViewModel(

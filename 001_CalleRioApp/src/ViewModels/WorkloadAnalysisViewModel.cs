@@ -55,8 +55,8 @@ public partial class WorkloadAnalysisViewModel : ObservableObject
         finally
         {
             IsRunning = false;
-            // Cleared so Cancel becomes a no-op once the run is over; the source is dropped
-            // without Dispose.
+            // Disposed and cleared so Cancel becomes a no-op once the run is over.
+            _cts.Dispose();
             _cts = null;
             RunCommand.NotifyCanExecuteChanged();
             CancelCommand.NotifyCanExecuteChanged();

@@ -102,7 +102,7 @@ public static class StorageDiagnosticRules
             FindingId = findingIdPrefix,
             Category = DiagnosticCategory.Storage,
             Title = title,
-            Description = $"The drive appears to be operating below its expected {(link.BusType == StorageBusType.Nvme ? "PCIe" : "SATA")} interface speed.",
+            Description = $"The drive appears to be operating below its expected {link.BusType switch { StorageBusType.Nvme => "PCIe ", StorageBusType.Sata => "SATA ", _ => "" }}interface speed.",
             Evidence = $"Drive reports {Describe(expected)} capability; current link reports {Describe(current)}.",
             Confidence = ConfidenceLevel.Likely,
             Severity = FindingSeverity.Attention,
@@ -511,7 +511,9 @@ public static class StorageDiagnosticRules
             Category = DiagnosticCategory.Storage,
             Title = title,
             Description = "Observed read performance is lower than expected for this drive's interface.",
-            Evidence = $"Observed sequential read: {resultMbps:0} MB/s; expected range for {DescribeOrUnknown(currentLink)}: {expectedLow:0}–{expectedHigh:0} MB/s.",
+            Evidence = expectedLow.HasValue
+                ? $"Observed sequential read: {resultMbps:0} MB/s; expected range for {DescribeOrUnknown(currentLink)}: {expectedLow:0}–{expectedHigh:0} MB/s."
+                : $"Observed sequential read: {resultMbps:0} MB/s (below the expected range for this interface). Current negotiated SATA link speed could not be determined.",
             Confidence = ConfidenceLevel.Possible,
             Severity = FindingSeverity.Attention,
             Recommendation = "Possible explanations include " + string.Join(", ", unexplainedCauses) + ". This does not identify a single cause.",

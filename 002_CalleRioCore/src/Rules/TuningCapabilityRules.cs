@@ -130,8 +130,8 @@ public static class TuningCapabilityRules
         };
 
     /// <summary>
-    /// True when the last token of the CPU name contains a digit and ends with one of the
-    /// known unlocked/enthusiast SKU suffixes.
+    /// True when a token of the CPU name contains a digit and ends with one of the known
+    /// unlocked/enthusiast SKU suffixes, wherever the model number stands in the name.
     /// </summary>
     public static bool HasEnthusiastSuffix(string? cpuName)
     {
@@ -141,23 +141,20 @@ public static class TuningCapabilityRules
         {
             return false;
         }
-        var lastToken = cpuName.Split(' ', StringSplitOptions.RemoveEmptyEntries).LastOrDefault();
-        // The digit check keeps a bare trailing word like "X" or "KF" from counting as a SKU
-        // suffix. For "AMD Ryzen 7 5800X3D" the token "5800X3D" passes, and "Intel Core i9-13900K"
-        // yields "i9-13900K", which passes. LastOrDefault can only return null here if the name
-        // were all spaces, which the whitespace check above already rules out.
-        if (lastToken is null || !lastToken.Any(char.IsDigit))
-        {
-            return false;
-        }
+        var tokens = cpuName.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        // The digit check keeps a bare word like "X" or "KF" from counting as a SKU suffix. For
+        // "AMD Ryzen 7 5800X3D 8-Core Processor" the token "5800X3D" passes, and "Intel(R)
+        // Core(TM) i9-13900K CPU @ 3.00GHz" yields "i9-13900K", which passes; the trailing words
+        // and the clock speed match no suffix.
         // The match is Ordinal, so it is case-sensitive: "5800x3d" or "13900k" returns false. A
-        // last token of "K" alone is rejected by the digit check above, not by this match.
-        return UnlockedCpuSuffixes.Any(suffix => lastToken.EndsWith(suffix, StringComparison.Ordinal));
+        // token of "K" alone is rejected by the digit check, not by this match.
+        return tokens.Any(token => token.Any(char.IsDigit)
+            && UnlockedCpuSuffixes.Any(suffix => token.EndsWith(suffix, StringComparison.Ordinal)));
     }
 
     /// <summary>
     /// Order matters: entries are tested with EndsWith in array order, so the first match wins.
-    /// Every entry ends with "D", "S", "F", "K", "T" or "X", so any name ending in "X3D" or "KS"
+    /// Every entry ends with "D", "S", "F", "K", "T" or "X", so any token ending in "X3D" or "KS"
     /// still returns true. Only the true/false result is used, though, so reordering changes
     /// nothing today.
     /// </summary>

@@ -151,9 +151,10 @@ public sealed class SyncQueueDrainService : ISyncQueueDrainService
             // persistently failing item doesn't grow unbounded.
             RecordFailure(item, $"HTTP {(int)response.StatusCode}");
         }
-        catch (Exception ex) when (ex is HttpRequestException or TaskCanceledException)
+        catch (Exception ex) when ((ex is HttpRequestException or TaskCanceledException) && !cancellationToken.IsCancellationRequested)
         {
-            // Transport errors and timeouts count as an attempt, just as bad statuses do.
+            // Transport errors and timeouts count as an attempt, just as bad statuses do; the
+            // caller's own cancellation does not, and propagates.
             RecordFailure(item, ex.Message);
         }
     }

@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using System.Security.Cryptography.Pkcs;
 using System.Security.Cryptography.X509Certificates;
 using CalleRio.Core.Abstractions;
 using CalleRio.Core.Models;
@@ -7,7 +8,8 @@ namespace CalleRio.Services.Windows;
 
 /// <summary>
 /// Verifies the authenticode signature/chain of a driver package file (<c>.cat</c>
-/// or <c>.inf</c>). A file without a signature is reported as unsigned.
+/// or <c>.inf</c>). A file without a signature, or whose signature does not match its content, is
+/// reported as unsigned.
 /// </summary>
 public sealed class DriverPackageSignatureVerifier
 {
@@ -37,6 +39,11 @@ public sealed class DriverPackageSignatureVerifier
             using X509Certificate signer = X509Certificate.CreateFromSignedFile(filePath);
             // The X509Certificate2 wrapper is needed because X509Chain.Build takes that type.
             using var cert = new X509Certificate2(signer);
+            // The signature must match the signed content; a file altered after signing throws
+            // here even though it still carries the signer's certificate.
+            var signedData = new SignedCms();
+            signedData.Decode(File.ReadAllBytes(filePath));
+            signedData.CheckSignature(verifySignatureOnly: true);
 
             using var chain = new X509Chain();
             // Revocation is not checked, so a revoked signer can still count as trusted; this also
@@ -56,7 +63,8 @@ public sealed class DriverPackageSignatureVerifier
         catch (CryptographicException)
         {
             // CreateFromSignedFile throws CryptographicException when the file carries no
-            // signature, so that case means "unsigned" and is not logged.
+            // signature, and CheckSignature when the signature does not match the content, so
+            // both mean "unsigned" and are not logged.
             return new SignatureVerificationResult { IsSigned = false, ChainIsTrusted = false };
         }
         catch (Exception ex)

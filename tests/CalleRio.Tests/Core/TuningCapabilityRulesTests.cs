@@ -33,6 +33,7 @@ public class TuningCapabilityRulesTests
     {
         Assert.Equal(TuningCapabilityStatus.Limited, Capability(TuningCapabilityType.CpuMultiplier, SystemFormFactor.Desktop, "Intel Core i9-13900K").Status);
         Assert.Equal(TuningCapabilityStatus.Limited, Capability(TuningCapabilityType.CpuMultiplier, SystemFormFactor.Desktop, "AMD Ryzen 7 5800X3D").Status);
+        Assert.Equal(TuningCapabilityStatus.Limited, Capability(TuningCapabilityType.CpuMultiplier, SystemFormFactor.Desktop, "Intel(R) Core(TM) i9-13900K CPU @ 3.00GHz").Status);
         Assert.Equal(TuningCapabilityStatus.Unknown, Capability(TuningCapabilityType.CpuMultiplier, SystemFormFactor.Desktop, "Intel Core i5-13400").Status);
         Assert.Equal(TuningCapabilityStatus.Unknown, Capability(TuningCapabilityType.CpuMultiplier, SystemFormFactor.Unknown, "Intel Core i9-13900K").Status);
 

@@ -108,12 +108,16 @@ public class AccountAndShellTests
         var vm = host.Get<EngineerViewModel>();
         Assert.False(vm.CallCommand.CanExecute(null));
         Assert.False(vm.WhatsAppCommand.CanExecute(null));
+        bool callShown = false, whatsAppShown = false;
+        vm.CallCommand.CanExecuteChanged += (_, _) => callShown = vm.CallCommand.CanExecute(null);
+        vm.WhatsAppCommand.CanExecuteChanged += (_, _) => whatsAppShown = vm.WhatsAppCommand.CanExecute(null);
 
         await host.ActivateWithBackendAsync();
 
         Assert.Equal("Ravi", vm.Engineer.Name);
         Assert.True(vm.CallCommand.CanExecute(null));
         Assert.True(vm.WhatsAppCommand.CanExecute(null));
+        Assert.True(callShown && whatsAppShown);
         vm.RequestServiceCommand.Execute(null);
         Assert.Same(host.Get<ServiceRequestViewModel>(), shell.CurrentViewModel);
     }
@@ -126,9 +130,13 @@ public class AccountAndShellTests
         await host.Get<IConnectivityService>().CheckNowAsync();
         var vm = host.Get<ServiceRequestViewModel>();
         Assert.False(vm.SubmitCommand.CanExecute(null));
+        var submitShown = false;
+        vm.SubmitCommand.CanExecuteChanged += (_, _) => submitShown = vm.SubmitCommand.CanExecute(null);
 
         vm.Description = "The screen flickers after waking up.";
+        Assert.True(submitShown);
         vm.SubmitCommand.Execute(null);
+        Assert.False(submitShown);
 
         Assert.Matches(@"^Request saved as LOCAL-\d{8}-\d{6}\. Your engineer has been notified\.$", vm.ConfirmationMessage);
         Assert.False(vm.SubmitCommand.CanExecute(null));

@@ -14,6 +14,8 @@ public class DiagnosisJobsTests
         using var host = new TestHost(HostData());
         var dashboard = host.Get<DashboardViewModel>();
         Assert.Equal("there", dashboard.WelcomeName);
+        var changed = new List<string?>();
+        dashboard.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
 
         await host.Get<IActivationService>().RegisterOfflineAsync(new CustomerProfile { Name = "Ann Lee" });
         var check = host.Get<CheckMyPcViewModel>();
@@ -21,6 +23,7 @@ public class DiagnosisJobsTests
         await TestHost.WaitUntil(() => dashboard.Snapshot is not null);
 
         Assert.Equal("Ann", dashboard.WelcomeName);
+        Assert.Contains(nameof(dashboard.WelcomeName), changed);
         Assert.Equal("This PC", dashboard.Device?.ComputerName);
         Assert.Equal("Contoso Z9 7950", dashboard.Snapshot?.Processor.Value);
         Assert.Same(check.Result, dashboard.LastRun);

@@ -1,4 +1,5 @@
 using CalleRio.App.ViewModels;
+using CalleRio.Core.Models;
 
 namespace CalleRio.Tests.Jobs;
 
@@ -29,6 +30,11 @@ public class OptimizationJobTests
             Assert.False(File.Exists(Path.Combine(temp, "setup-cache.bin")));
             Assert.Equal("temp-cleanup", Assert.Single(vm.History).ActionId);
             Assert.False(card.ApplyCommand.CanExecute(null));
+
+            var failing = new OptimizationActionCardViewModel(card.Action, _ => Task.FromException<OptimizationResult>(new IOException("The disk is full.")));
+            await failing.ApplyCommand.ExecuteAsync(null);
+            Assert.Equal((OptimizationResultStatus.Failed, "The disk is full."), (failing.Result?.Status, failing.Result?.Error));
+            Assert.True(failing.ApplyCommand.CanExecute(null));
         }
         finally
         {

@@ -52,12 +52,11 @@ public sealed class StorageDiagnosticModule : IDiagnosticModule
         IReadOnlyList<PhysicalDiskInfo> disks;
         try
         {
-            // A thrown inventory read is logged and treated the same as an empty inventory.
-            // Cancellation is caught here too, so it also ends in the "none detected" warning
-            // instead of propagating.
+            // A thrown inventory read is logged and treated the same as an empty inventory. The
+            // caller's cancellation is not caught, so it propagates.
             disks = await _storageInventory.GetDisksAsync(cancellationToken).ConfigureAwait(false);
         }
-        catch (Exception ex)
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             _logger.Warning("Storage diagnostic could not read drive inventory.", ("error", ex.Message));
             disks = Array.Empty<PhysicalDiskInfo>();

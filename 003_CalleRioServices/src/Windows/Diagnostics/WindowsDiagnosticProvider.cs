@@ -33,10 +33,10 @@ public sealed class WindowsDiagnosticProvider : IDiagnosticProvider
             try
             {
                 // A module that throws is logged and left out, so the rollup covers only the
-                // categories that completed.
+                // categories that completed. The caller's cancellation propagates instead.
                 categories.Add(await module.RunAsync(cancellationToken).ConfigureAwait(false));
             }
-            catch (Exception ex)
+            catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
             {
                 _logger.Error(ex, $"Diagnostic module for {module.Category} failed; omitting it from this run.");
             }

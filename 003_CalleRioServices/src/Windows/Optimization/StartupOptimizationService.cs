@@ -248,8 +248,6 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
                 return Failed(itemId, now, "This startup item's source is not supported for disabling.");
             }
 
-            WriteDisabledRecord(record);
-
             // Verification only feeds the reported Verification value. The status stays Completed
             // either way, because the value has already been removed.
             var verification = VerifyDisabled(item);
@@ -303,7 +301,7 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
         // the value exactly. The kind is stored as its enum name so restore can Enum.Parse it
         // back.
         var kind = key.GetValueKind(item.Name);
-        var data = key.GetValue(item.Name);
+        var data = key.GetValue(item.Name, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
         var serializedData = SerializeValueData(kind, data);
 
         var record = new DisabledStartupRecord
@@ -318,6 +316,8 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
             DisabledAt = now,
         };
 
+        // The record is written before the value goes, so a failed write leaves the entry in place.
+        WriteDisabledRecord(record);
         // Delete the live value outright rather than leaving a "name$mpdDisabled" stub behind
         // in the registry — the record above keeps the exact original name/kind/data/path, so
         // nothing of user data is lost, and the startup area no longer exposes a
@@ -343,9 +343,8 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
         var perEntryDir = Path.Combine(_backupRoot, HashId(item.Id));
         Directory.CreateDirectory(perEntryDir);
         var backupPath = Path.Combine(perEntryDir, Path.GetFileName(originalPath));
-        File.Move(originalPath, backupPath, overwrite: true);
 
-        return new DisabledStartupRecord
+        var record = new DisabledStartupRecord
         {
             Id = item.Id,
             Name = item.Name,
@@ -355,6 +354,10 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
             BackupFilePath = backupPath,
             DisabledAt = now,
         };
+        // The record is written before the file moves, so a failed write leaves the entry in place.
+        WriteDisabledRecord(record);
+        File.Move(originalPath, backupPath, overwrite: true);
+        return record;
     }
 
     // ------------------------------------------------------------------ restore
@@ -390,7 +393,7 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
                 key.SetValue(record.RegistryValueName!, data, kind);
 
                 // Verification reads the value back and compares it with what was just written.
-                verification = Equals(key.GetValue(record.RegistryValueName!), data);
+                verification = Equals(key.GetValue(record.RegistryValueName!, null, RegistryValueOptions.DoNotExpandEnvironmentNames), data);
             }
             else if (record.Source == StartupEntrySource.UserStartupFolder)
             {

@@ -19,6 +19,13 @@ public sealed class TempCleanupService : ITempCleanupService
     private readonly IAppLogger _logger;
     private readonly IReadOnlyList<string>? _approvedLocationsOverride;
 
+    /// <summary>
+    /// Recursive like <see cref="SearchOption.AllDirectories"/>, hidden and system files included,
+    /// but a subfolder that cannot be read is skipped instead of throwing.
+    /// </summary>
+    private static readonly EnumerationOptions AllReadableSubfolders =
+        new() { RecurseSubdirectories = true, IgnoreInaccessible = true, AttributesToSkip = 0 };
+
     public TempCleanupService(IAppLogger logger)
         : this(logger, approvedLocationsOverride: null)
     {
@@ -175,9 +182,10 @@ public sealed class TempCleanupService : ITempCleanupService
             try
             {
                 // EnumerateFiles is lazy, so this catch covers only errors raised when the call
-                // starts. Errors thrown later while iterating are outside both this catch and the
-                // per-file catch, and they propagate out of the run.
-                files = Directory.EnumerateFiles(location, "*", SearchOption.AllDirectories);
+                // starts and a location that cannot be read at all. Subfolders that cannot be read
+                // are skipped while iterating rather than ending the run.
+                _ = Directory.EnumerateFileSystemEntries(location).Any();
+                files = Directory.EnumerateFiles(location, "*", AllReadableSubfolders);
             }
             catch (Exception ex)
             {
@@ -244,7 +252,10 @@ public sealed class TempCleanupService : ITempCleanupService
 
         try
         {
-            foreach (string file in Directory.EnumerateFiles(location, "*", SearchOption.AllDirectories))
+            // The location itself must be readable, or the catch below reports it inaccessible;
+            // subfolders inside it that cannot be read are skipped and the rest is still measured.
+            _ = Directory.EnumerateFileSystemEntries(location).Any();
+            foreach (string file in Directory.EnumerateFiles(location, "*", AllReadableSubfolders))
             {
                 // Unlike cleanup, the scan checks cancellation on every file, since nothing is
                 // modified and an early stop costs nothing.
