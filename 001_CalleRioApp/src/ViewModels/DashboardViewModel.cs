@@ -8,7 +8,7 @@ using CalleRio.Core.Models;
 namespace CalleRio.App.ViewModels;
 
 /// <summary>
-/// ViewModel for the Dashboard screen (spec 4.2) — the non-technical personalised landing view.
+/// ViewModel for the Dashboard screen — the non-technical personalised landing view.
 /// Navigation between screens is requested by sending a <see cref="NavigateRequestMessage"/>.
 /// </summary>
 public sealed partial class DashboardViewModel : ObservableObject
@@ -54,7 +54,7 @@ public sealed partial class DashboardViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The "My IT Engineer" card (spec 4.11).
+    /// The "My IT Engineer" card.
     /// </summary>
     public EngineerViewModel EngineerCard { get; }
 

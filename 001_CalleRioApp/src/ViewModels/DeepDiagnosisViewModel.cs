@@ -7,7 +7,7 @@ using CalleRio.Services.Remote;
 namespace CalleRio.App.ViewModels;
 
 /// <summary>
-/// ViewModel for the Deep Diagnosis (technical) screen (spec 4.6). Drives the controlled-deep
+/// ViewModel for the Deep Diagnosis (technical) screen. Drives the controlled-deep
 /// pipeline (<see cref="IDeepDiagnosisService"/>), publishes the result to the shared run cache so
 /// the Dashboard picks it up, and starts syncing it to the remote endpoint without waiting for it.
 /// </summary>
@@ -46,7 +46,7 @@ public sealed partial class DeepDiagnosisViewModel : ObservableObject
 
     /// <summary>
     /// Drive letter used for the optional storage throughput test — the system drive (where Windows is
-    /// installed), so the benchmark measures the boot drive (spec 4.6 storage activation).
+    /// installed), so the benchmark measures the boot drive.
     /// </summary>
     public string StorageBenchmarkDriveLetter =>
         Path.GetPathRoot(Environment.SystemDirectory)?.TrimEnd('\\') ?? "C:";

@@ -13,7 +13,7 @@ namespace CalleRio.App.ViewModels
     /// <summary>
     /// Drives the Advanced Tuning page. It owns no new discovery mechanisms: it reads the already-resolved Diagnostic Session card
     /// view models (BIOS, Drivers, Performance Intelligence) purely to enrich capability metadata, then presents the read-only
-    /// discovery result and recommendation cards. This increment performs no writes to firmware, drivers, or overclocking controls.
+    /// discovery result and recommendation cards. It performs no writes to firmware, drivers, or overclocking controls.
     /// </summary>
     public partial class TuningViewModel : ObservableObject
     {

@@ -134,7 +134,7 @@ public static class BiosIntelligenceRules
     }
 
     /// <summary>
-    /// Rule 8: whether the manufacturer was identified with sufficient confidence
+    /// Whether the manufacturer was identified with sufficient confidence
     /// and a system model is known. A weak identification deliberately returns
     /// false rather than guessing.
     /// </summary>
@@ -156,7 +156,7 @@ public static class BiosIntelligenceRules
     }
 
     /// <summary>
-    /// Rule 9: derives the update state from the installed version, the official
+    /// Derives the update state from the installed version, the official
     /// source, and the official version. An update is only ever "available" when
     /// the official version data confidently shows the installed version is older.
     /// </summary>

@@ -38,16 +38,12 @@ public sealed record PnpSignedDriverRow(
 /// <see cref="CimQuery.TryGetAll"/>, so a CIM failure degrades to an empty inventory rather than
 /// throwing. Posture is reporting-only.
 /// </summary>
-/// <remarks>
-/// Maps to: Windows/Diagnostics/Drivers/* (metadata enumeration — not on ExplicitlyDeferred).
-/// </remarks>
 [SupportedOSPlatform("windows")]
 public sealed class PnpSignedDriverReader
 {
     private readonly CimQuery _cim;
 
     /// <summary>Initializes the reader.</summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Drivers/*.</remarks>
     public PnpSignedDriverReader(CimQuery cim)
     {
         _cim = cim;
@@ -59,7 +55,6 @@ public sealed class PnpSignedDriverReader
     /// CIM query order; rows with no <c>DeviceName</c> are dropped (cannot be reported usefully).
     /// Returns an empty list (no throw) when the CIM namespace is unavailable.
     /// </summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Drivers/Win32_PnPSignedDriver, Win32_PnPEntity.</remarks>
     public IReadOnlyList<PnpSignedDriverRow> ReadAll()
     {
         // One small join query, turned into a dictionary so the per-device lookup below

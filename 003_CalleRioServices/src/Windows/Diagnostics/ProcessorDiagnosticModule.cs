@@ -12,9 +12,6 @@ namespace CalleRio.Services.Windows.Diagnostics;
 /// verdict. The CPU reads share one swallowing try/catch: a failing probe is logged and the
 /// values not yet read stay unknown, so the module never crashes.
 /// </summary>
-/// <remarks>
-/// Maps to: Windows/Diagnostics/Processor/* (diagnostics category — implementable).
-/// </remarks>
 [SupportedOSPlatform("windows")]
 public sealed class ProcessorDiagnosticModule : IDiagnosticModule
 {
@@ -22,7 +19,6 @@ public sealed class ProcessorDiagnosticModule : IDiagnosticModule
     private readonly IAppLogger _logger;
 
     /// <summary>Initializes the module.</summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Processor/*.</remarks>
     public ProcessorDiagnosticModule(CpuRuntimeReader runtimeReader, IAppLogger logger)
     {
         _runtimeReader = runtimeReader;
@@ -37,7 +33,6 @@ public sealed class ProcessorDiagnosticModule : IDiagnosticModule
     /// evaluates each observation together with throttling (not measured), and returns an ordered
     /// finding list with a worst-severity rolled-up category status.
     /// </summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Processor/*.</remarks>
     public Task<DiagnosticCategoryResult> RunAsync(CancellationToken cancellationToken = default)
     {
         // One timestamp shared by every finding in this run keeps them consistent with each other.

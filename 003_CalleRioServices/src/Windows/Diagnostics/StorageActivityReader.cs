@@ -11,7 +11,6 @@ namespace CalleRio.Services.Windows.Diagnostics;
 /// with no raw device handle and no admin elevation required.
 /// </summary>
 /// <remarks>
-/// Maps to: Windows/Diagnostics/Storage/* — diagnostics category (not on ExplicitlyDeferred).
 /// The counter is the <c>_Total</c> aggregate, so the returned reading is the same value
 /// for every <see cref="Core.Models.PhysicalDiskInfo"/> record.
 /// </remarks>
@@ -21,7 +20,6 @@ public sealed class StorageActivityReader
     private readonly IAppLogger _logger;
 
     /// <summary>Initializes the reader.</summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Storage/*.</remarks>
     public StorageActivityReader(IAppLogger logger)
     {
         _logger = logger;
@@ -34,7 +32,6 @@ public sealed class StorageActivityReader
     /// read raises a non-cancellation exception — never fabricates a value. Throws
     /// <see cref="OperationCanceledException"/> when the <paramref name="cancellationToken"/> is signalled.
     /// </summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Storage/*.</remarks>
     public async Task<double?> TrySampleAverageActivityAsync(TimeSpan samplingDuration, CancellationToken cancellationToken = default, int? sampleCount = null)
     {
         // Without an explicit sampleCount, one sample per two seconds of the window is taken,

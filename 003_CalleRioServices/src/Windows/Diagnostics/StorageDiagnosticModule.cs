@@ -19,9 +19,6 @@ namespace CalleRio.Services.Windows.Diagnostics;
 /// Reporting-only posture: never mounts, formats, repartitions, or mutates a drive. An empty inventory is
 /// a single "no storage devices detected" warning rather than an all-clear.
 /// </summary>
-/// <remarks>
-/// Maps to: Windows/Diagnostics/Storage/* (diagnostics category — implementable, not on ExplicitlyDeferred).
-/// </remarks>
 [SupportedOSPlatform("windows")]
 public sealed class StorageDiagnosticModule : IDiagnosticModule
 {
@@ -29,7 +26,6 @@ public sealed class StorageDiagnosticModule : IDiagnosticModule
     private readonly IAppLogger _logger;
 
     /// <summary>Initializes the module.</summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Storage/*.</remarks>
     public StorageDiagnosticModule(IStorageInventoryProvider storageInventory, IAppLogger logger)
     {
         _storageInventory = storageInventory;
@@ -44,7 +40,6 @@ public sealed class StorageDiagnosticModule : IDiagnosticModule
     /// through the pure <see cref="StorageDiagnosticRules"/> decision table, and returns an ordered
     /// finding list with a worst-severity rolled-up category status.
     /// </summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Storage/*.</remarks>
     public async Task<DiagnosticCategoryResult> RunAsync(CancellationToken cancellationToken = default)
     {
         var now = DateTimeOffset.Now;

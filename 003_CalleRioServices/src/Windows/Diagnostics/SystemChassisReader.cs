@@ -7,16 +7,12 @@ namespace CalleRio.Services.Windows.Diagnostics;
 /// least one Win32_Battery instance is treated as a laptop. A batteryless machine, or one whose
 /// battery cannot be read through CIM, is treated as not applicable.
 /// </summary>
-/// <remarks>
-/// Maps to: Windows/Diagnostics/Battery/* (battery detection from CIM, never modifies).
-/// </remarks>
 [SupportedOSPlatform("windows")]
 public sealed class SystemChassisReader
 {
     private readonly CimQuery _cim;
 
     /// <summary>Initializes the reader.</summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Battery/*.</remarks>
     public SystemChassisReader(CimQuery cim)
     {
         _cim = cim;
@@ -27,7 +23,6 @@ public sealed class SystemChassisReader
     /// presence is the single detection signal: no battery → not applicable; ≥ 1 battery → applicable.
     /// Returns <c>false</c> when CIM returns no batteries.
     /// </summary>
-    /// <remarks>Maps to: Windows/Diagnostics/Battery/*.</remarks>
     public bool IsLikelyLaptop()
     {
         // A CIM failure is handled like an empty result here, so an unreadable battery also

@@ -14,15 +14,15 @@ using CalleRio.Services.Remote;
 namespace CalleRio.Services.Windows.Optimization;
 
 /// <summary>
-/// Phase 11.1 startup agent — lists startup items (the Run registry keys and the Startup
+/// Startup agent — lists startup items (the Run registry keys and the Startup
 /// folders) and conservatively disables optional per-user ones. Disabling keeps a backup
 /// record of the original entry (registry value name/kind/data, or the shortcut moved into a
 /// backup folder) so restoring it only ever has to put it back exactly.
 /// </summary>
 /// <remarks>
-/// Scope (Phase 11.1): the current user (HKCU Run + Startup folder) only — HKLM Run and the
+/// Scope: the current user (HKCU Run + Startup folder) only — HKLM Run and the
 /// All-Users Startup folder are enumerated for display, but toggling them needs admin
-/// elevation, which is out of Phase 11 scope. Only items classified as optional are
+/// elevation, which is out of scope. Only items classified as optional are
 /// disableable (CanDisable is false for everything else).
 ///
 /// This agent takes an injectable registry path and backup directory (constructor
@@ -699,7 +699,7 @@ public sealed class StartupOptimizationService : IStartupOptimizationService
 
     /// <summary>
     /// Reads a .lnk's target path via late-bound COM (<c>WScript.Shell</c>) — avoids a
-    /// hand-rolled COM interop binding for a narrow, Phase 11.1-only need.
+    /// hand-rolled COM interop binding for a narrow need.
     /// </summary>
     private static string? TryResolveShortcutTarget(string lnkPath)
     {
