@@ -149,7 +149,7 @@ public partial class DriversViewModel : ObservableObject
             }));
         // Only reasons from devices that need attention are sent, capped at 20 in total across all
         // devices.
-        var attention = Inventory.Devices
+        var attentionReasons = Inventory.Devices
             .Where(d => d.Health == DriverHealthStatus.NeedsAttention)
             .SelectMany(d => d.HealthReasons)
             .Take(20);
@@ -158,7 +158,7 @@ public partial class DriversViewModel : ObservableObject
             healthy = Inventory.HealthyCount,
             attention = Inventory.AttentionCount,
             unknown = Inventory.UnknownCount,
-            reasons = attention,
+            reasons = attentionReasons,
         });
 
         // Sync the first known source's manufacturer.

@@ -66,9 +66,9 @@ public partial class GpuIntelligenceViewModel : ObservableObject
 
             // Null when the performance card has no session result, so the rules run without
             // session context.
-            var session = PerformanceCard.Session?.Result?.PrimaryLimitation;
+            var primaryLimitation = PerformanceCard.Session?.Result?.PrimaryLimitation;
 
-            Result = GpuVendorIntelligenceRules.ApplySessionContext(gpu, session, driverHealth);
+            Result = GpuVendorIntelligenceRules.ApplySessionContext(gpu, primaryLimitation, driverHealth);
         }
         catch (Exception ex)
         {

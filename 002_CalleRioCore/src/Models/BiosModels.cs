@@ -34,7 +34,7 @@ public sealed class ManufacturerIdentification
 }
 
 /// <summary>
-/// Raw values read from Windows, before any judgement. Collected by <c>BiosIntelligenceService</c>
+/// Raw values read from Windows, before any judgement. Collected by <c>BiosInventoryService</c>
 /// and consumed pure by <c>BiosIntelligenceRules</c>, so the rules can be unit-tested with
 /// constructed snapshots instead of real WMI/firmware reads.
 /// </summary>

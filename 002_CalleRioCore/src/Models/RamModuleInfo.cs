@@ -1,8 +1,8 @@
 namespace CalleRio.Core.Models;
 
 /// <summary>
-/// A locally observable snapshot of a physical RAM module, normalized from Win32
-/// PhysicalMemory WMI data. Every field is nullable because Windows reports many
+/// A locally observable snapshot of a physical RAM module, normalized from Win32_PhysicalMemory
+/// WMI data. Every field is nullable because Windows reports many
 /// of these attributes as unknown depending on firmware and manufacturer support.
 /// </summary>
 public sealed class RamModuleInfo

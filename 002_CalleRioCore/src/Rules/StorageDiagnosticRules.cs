@@ -40,7 +40,7 @@ public static class StorageDiagnosticRules
     {
         // Finding ids are keyed on the disk id, so two drives of the same model still get separate
         // findings. Each check adds a fixed suffix such as "-connection" or "-health".
-        string findingIdPrefix = $"storage-{diskId}-connection";
+        string findingId = $"storage-{diskId}-connection";
         string title = $"Storage Connection — {driveLabel}";
 
         // Both the expected and the current link must be read directly and be non-null. A value
@@ -53,7 +53,7 @@ public static class StorageDiagnosticRules
 
         if (!determinable)
         {
-            return UnableToDetermineConnection(findingIdPrefix, title, link, now);
+            return UnableToDetermineConnection(findingId, title, link, now);
         }
 
         // The null-forgiving operators are backed by the determinable check above, which already
@@ -69,7 +69,7 @@ public static class StorageDiagnosticRules
         {
             return new DiagnosticFinding
             {
-                FindingId = findingIdPrefix,
+                FindingId = findingId,
                 Category = DiagnosticCategory.Storage,
                 Title = title,
                 Description = "The drive is operating at its expected interface speed.",
@@ -99,7 +99,7 @@ public static class StorageDiagnosticRules
 
         return new DiagnosticFinding
         {
-            FindingId = findingIdPrefix,
+            FindingId = findingId,
             Category = DiagnosticCategory.Storage,
             Title = title,
             Description = $"The drive appears to be operating below its expected {link.BusType switch { StorageBusType.Nvme => "PCIe ", StorageBusType.Sata => "SATA ", _ => "" }}interface speed.",
@@ -408,14 +408,14 @@ public static class StorageDiagnosticRules
 
         // Megabytes per second, compared directly against the MB/s ranges in
         // ExpectedRangeMegabytesPerSecond.
-        double resultMbps = result.SequentialReadMegabytesPerSecond;
+        double readMegabytesPerSecond = result.SequentialReadMegabytesPerSecond;
 
         // Fast enough given whatever link was actually reported — never flagged regardless of other
         // contextual warnings.
         bool droppedFar = expectedLow.HasValue
-            ? resultMbps < expectedLow.Value
+            ? readMegabytesPerSecond < expectedLow.Value
             : (busType == StorageBusType.Sata && currentLinkDetection != DetectionMethod.Direct &&
-               resultMbps < SataSanityFloorMegabytesPerSecond);
+               readMegabytesPerSecond < SataSanityFloorMegabytesPerSecond);
 
         // With a known link, only a speed below the range's low end gets past this point. With no
         // range, only a SATA drive without a directly detected link that reads under 60 MB/s does.
@@ -428,7 +428,7 @@ public static class StorageDiagnosticRules
                 Category = DiagnosticCategory.Storage,
                 Title = title,
                 Description = "Read performance is within the expected range for this drive's interface.",
-                Evidence = $"Observed sequential read: {resultMbps:0} MB/s.",
+                Evidence = $"Observed sequential read: {readMegabytesPerSecond:0} MB/s.",
                 Confidence = ConfidenceLevel.Likely,
                 Severity = FindingSeverity.Informational,
                 RequiresConfirmation = false,
@@ -447,7 +447,7 @@ public static class StorageDiagnosticRules
                 Category = DiagnosticCategory.Storage,
                 Title = title,
                 Description = "Background disk activity may have affected this performance measurement.",
-                Evidence = $"Observed sequential read: {resultMbps:0} MB/s. Background disk activity was detected on this drive immediately before the test began.",
+                Evidence = $"Observed sequential read: {readMegabytesPerSecond:0} MB/s. Background disk activity was detected on this drive immediately before the test began.",
                 Confidence = ConfidenceLevel.Likely,
                 Severity = FindingSeverity.Informational,
                 Recommendation = "Consider re-running the test when the drive is otherwise idle for a cleaner measurement.",
@@ -467,7 +467,7 @@ public static class StorageDiagnosticRules
                 Category = DiagnosticCategory.Storage,
                 Title = title,
                 Description = "Possible storage connection/performance issue.",
-                Evidence = $"Drive health: Good. Bus: SATA. Observed sequential read: {resultMbps:0} MB/s (below the expected range for this interface). Current negotiated SATA link speed could not be determined.",
+                Evidence = $"Drive health: Good. Bus: SATA. Observed sequential read: {readMegabytesPerSecond:0} MB/s (below the expected range for this interface). Current negotiated SATA link speed could not be determined.",
                 Confidence = ConfidenceLevel.Possible,
                 Severity = FindingSeverity.Attention,
                 Recommendation = "Check the SATA data cable, motherboard port and storage connection.",
@@ -512,8 +512,8 @@ public static class StorageDiagnosticRules
             Title = title,
             Description = "Observed read performance is lower than expected for this drive's interface.",
             Evidence = expectedLow.HasValue
-                ? $"Observed sequential read: {resultMbps:0} MB/s; expected range for {DescribeOrUnknown(currentLink)}: {expectedLow:0}–{expectedHigh:0} MB/s."
-                : $"Observed sequential read: {resultMbps:0} MB/s (below the expected range for this interface). Current negotiated SATA link speed could not be determined.",
+                ? $"Observed sequential read: {readMegabytesPerSecond:0} MB/s; expected range for {DescribeOrUnknown(currentLink)}: {expectedLow:0}–{expectedHigh:0} MB/s."
+                : $"Observed sequential read: {readMegabytesPerSecond:0} MB/s (below the expected range for this interface). Current negotiated SATA link speed could not be determined.",
             Confidence = ConfidenceLevel.Possible,
             Severity = FindingSeverity.Attention,
             Recommendation = "Possible explanations include " + string.Join(", ", unexplainedCauses) + ". This does not identify a single cause.",

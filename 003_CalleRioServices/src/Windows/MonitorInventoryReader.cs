@@ -42,7 +42,7 @@ public sealed class MonitorInventoryReader
     {
         // The friendly name is preferred, and the maker is used only when the friendly name is
         // missing or blank. For example, maker "ABC" and no friendly name gives "ABC display".
-        string? label = !string.IsNullOrWhiteSpace(friendlyName)
+        string? displayName = !string.IsNullOrWhiteSpace(friendlyName)
             ? friendlyName
             : !string.IsNullOrWhiteSpace(manufacturer) ? $"{manufacturer} display" : null;
 
@@ -55,7 +55,7 @@ public sealed class MonitorInventoryReader
         {
             Label = "Monitor",
             Value = hzSuffix is null ? resolution : $"{resolution} {hzSuffix}",
-            Detail = label,
+            Detail = displayName,
         };
     }
 

@@ -39,9 +39,9 @@ public sealed class MotherboardInventoryReader
 
     public static ComponentInfo Map(string? boardManufacturer, string? boardProduct, string? biosVendor, string? biosVersion, string? biosReleaseDate)
     {
-        // The label falls back to the product alone, then to the manufacturer alone, then to
+        // The board name falls back to the product alone, then to the manufacturer alone, then to
         // "Unable to determine". Blank strings are not treated as missing.
-        string label = boardManufacturer is null
+        string boardName = boardManufacturer is null
             ? boardProduct ?? "Unable to determine"
             : boardProduct is null ? boardManufacturer : $"{boardManufacturer} {boardProduct}";
 
@@ -52,15 +52,15 @@ public sealed class MotherboardInventoryReader
         if (biosVersion is not null) extra.Add(biosVersion);
         // A release date that cannot be parsed is left out quietly instead of failing the whole
         // entry.
-        if (biosReleaseDate is not null && TryParseCimDate(biosReleaseDate, out var bDate))
+        if (biosReleaseDate is not null && TryParseCimDate(biosReleaseDate, out var releaseDate))
         {
-            extra.Add($"({bDate:yyyy-MM-dd})");
+            extra.Add($"({releaseDate:yyyy-MM-dd})");
         }
 
         return new ComponentInfo
         {
             Label = "Motherboard",
-            Value = label,
+            Value = boardName,
             Detail = extra.Count > 0 ? string.Join(" ", extra) : null,
         };
     }

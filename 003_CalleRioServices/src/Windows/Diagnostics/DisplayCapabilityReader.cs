@@ -36,13 +36,13 @@ public sealed class DisplayCapabilityReader
                 "SELECT * FROM WmiMonitorListedSupportedSourceModes",
                 "root\\wmi");
             // Only the first monitor returned is inspected; other monitors are ignored.
-            var list = monitors.FirstOrDefault();
-            if (list is null)
+            var firstMonitor = monitors.FirstOrDefault();
+            if (firstMonitor is null)
             {
                 return (null, null, null, DetectionMethod.Undetected);
             }
 
-            var modes = list["MonitorSourceModes"] as ManagementBaseObject[];
+            var modes = firstMonitor["MonitorSourceModes"] as ManagementBaseObject[];
             if (modes is null)
             {
                 return (null, null, null, DetectionMethod.Undetected);

@@ -5,7 +5,7 @@ using CalleRio.Core.Rules;
 namespace CalleRio.Services.Windows.Diagnostics;
 
 /// <summary>
-/// Graphics category: driver health, temperature, hardware summary, and private-display advisory.
+/// Graphics category: driver health, temperature, hardware summary, and connection-risk advisory.
 /// </summary>
 public sealed class GraphicsDiagnosticModule : IDiagnosticModule
 {
@@ -53,11 +53,11 @@ public sealed class GraphicsDiagnosticModule : IDiagnosticModule
             // The connection-risk check runs even when no adapter was found, passing the possibly
             // empty list.
             var isLaptop = _chassisReader.IsLikelyLaptop();
-            var privateDisplayFinding = GraphicsDiagnosticRules.EvaluateConnectionRisk(adapters, isLaptop, observedAt);
+            var connectionRiskFinding = GraphicsDiagnosticRules.EvaluateConnectionRisk(adapters, isLaptop, observedAt);
             // Only added when the rule returns a finding; null means no advisory applies.
-            if (privateDisplayFinding is not null)
+            if (connectionRiskFinding is not null)
             {
-                findings.Add(privateDisplayFinding);
+                findings.Add(connectionRiskFinding);
             }
         }
         catch (Exception ex)

@@ -41,7 +41,7 @@ public sealed class ProcessorDiagnosticModule : IDiagnosticModule
         string? status = null;
         int? load = null;
         double? tempCelsius = null;
-        (int? currentMhz, int? maxMhz) clock = (null, null);
+        (int? maxMhz, int? currentMhz) clock = (null, null);
 
         // The reads run in order inside one try, so a throw part-way leaves the later values null.
         // For example, a temperature failure also leaves the clock unknown while status and load
@@ -66,7 +66,7 @@ public sealed class ProcessorDiagnosticModule : IDiagnosticModule
             CpuDiagnosticRules.EvaluateStatus(status, now),
             CpuDiagnosticRules.EvaluateCurrentLoad(load, now),
             CpuDiagnosticRules.EvaluateTemperature(tempCelsius, now),
-            CpuDiagnosticRules.EvaluateClockSpeed(clock.currentMhz, clock.maxMhz, now),
+            CpuDiagnosticRules.EvaluateClockSpeed(clock.maxMhz, clock.currentMhz, now),
             CpuDiagnosticRules.EvaluateThrottling(null, now),
         };
 

@@ -72,14 +72,14 @@ public sealed class WindowsUpdateReader(CimQuery cim, IAppLogger logger)
             // Invariant culture is tried first and the current culture only as a fallback; the
             // same out variable receives whichever parse succeeds.
             if (DateTime.TryParse(installedOn, System.Globalization.CultureInfo.InvariantCulture,
-                    System.Globalization.DateTimeStyles.None, out var parsedInvariant)
+                    System.Globalization.DateTimeStyles.None, out var parsed)
                 || DateTime.TryParse(installedOn, System.Globalization.CultureInfo.CurrentCulture,
-                    System.Globalization.DateTimeStyles.None, out parsedInvariant))
+                    System.Globalization.DateTimeStyles.None, out parsed))
             {
                 // Keeps the maximum across rows, so row order does not matter and duplicate dates
                 // change nothing.
-                if (latest is null || parsedInvariant > latest.Value)
-                    latest = parsedInvariant;
+                if (latest is null || parsed > latest.Value)
+                    latest = parsed;
             }
         }
 
