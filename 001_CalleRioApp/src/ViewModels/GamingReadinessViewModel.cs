@@ -37,8 +37,7 @@ public partial class GamingReadinessViewModel : ObservableObject
         {
             // ConfigureAwait(true) resumes on the UI thread, which the bound properties set below
             // need.
-            var evaluation = await _gamingReadinessService.EvaluateAsync().ConfigureAwait(true);
-            Result = evaluation;
+            Result = await _gamingReadinessService.EvaluateAsync().ConfigureAwait(true);
             HasEvaluatedOnce = true;
         }
         catch (Exception ex)

@@ -47,8 +47,7 @@ public partial class OptimizationActionCardViewModel : ObservableObject
         IsApplying = true;
         try
         {
-            var applied = await _applyHandler(CancellationToken.None).ConfigureAwait(true);
-            Result = applied;
+            Result = await _applyHandler(CancellationToken.None).ConfigureAwait(true);
         }
         catch (Exception ex)
         {

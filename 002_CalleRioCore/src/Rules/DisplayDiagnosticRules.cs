@@ -28,7 +28,7 @@ public static class DisplayDiagnosticRules
                 Category = DiagnosticCategory.Display,
                 Title = "Display Configuration",
                 Description = "Unable to verify the monitor's preferred resolution.",
-                Evidence = $"Current setting: {currentWidth} × {currentHeight}{(currentHz is { } c && c > 0 ? $" @ {currentHz}Hz" : string.Empty)}. Monitor capability was not reliably reported.",
+                Evidence = $"Current setting: {currentWidth} × {currentHeight}{(currentHz is > 0 ? $" @ {currentHz}Hz" : string.Empty)}. Monitor capability was not reliably reported.",
                 Confidence = ConfidenceLevel.Possible,
                 Severity = FindingSeverity.Informational,
                 RequiresConfirmation = false,

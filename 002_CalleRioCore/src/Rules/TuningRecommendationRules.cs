@@ -1,5 +1,4 @@
 using CalleRio.Core.Models;
-using TemperatureDetection = CalleRio.Core.Models.DetectionMethod;
 
 namespace CalleRio.Core.Rules;
 
@@ -21,8 +20,8 @@ public static class TuningRecommendationRules
         bool thermalHigh = IsThermalHigh(profile);
         // Unverified only when neither sensor was measured; one measured reading is enough to drop
         // this unknown.
-        bool thermalUnverified = profile.CpuThermal.Detection != TemperatureDetection.Measured
-                                 && profile.GpuThermal.Detection != TemperatureDetection.Measured;
+        bool thermalUnverified = profile.CpuThermal.Detection != DetectionMethod.Measured
+                                 && profile.GpuThermal.Detection != DetectionMethod.Measured;
 
         // Elevated wins over unverified, so no "could not be measured" unknown is added when the
         // other sensor already ran hot.
@@ -125,9 +124,9 @@ public static class TuningRecommendationRules
     }
 
     private static bool IsThermalHigh(PlatformCapabilityProfile profile) =>
-        (profile.CpuThermal.Detection == TemperatureDetection.Measured
+        (profile.CpuThermal.Detection == DetectionMethod.Measured
          && profile.CpuThermal.Celsius is { } cpu && cpu >= HighThermalCelsius)
-        || (profile.GpuThermal.Detection == TemperatureDetection.Measured
+        || (profile.GpuThermal.Detection == DetectionMethod.Measured
             && profile.GpuThermal.Celsius is { } gpu && gpu >= HighThermalCelsius);
 
     /// <summary>

@@ -20,11 +20,7 @@ public sealed class PnpProblemDeviceReader
         var rows = _cim.TryGetAll("SELECT Name, ConfigManagerErrorCode FROM Win32_PnPEntity");
         var names = new List<string>();
         names.AddRange(rows
-            .Where(r =>
-            {
-                var code = CimQuery.GetUInt(r, "ConfigManagerErrorCode");
-                return code is > 0;
-            })
+            .Where(r => CimQuery.GetUInt(r, "ConfigManagerErrorCode") is > 0)
             .Select(r => CimQuery.GetString(r, "Name"))
             .Where(name => name is not null && !string.Equals(name, excludeDeviceName, StringComparison.OrdinalIgnoreCase))
             .Cast<string>());

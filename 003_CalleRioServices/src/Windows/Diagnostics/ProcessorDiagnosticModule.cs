@@ -48,9 +48,7 @@ public sealed class ProcessorDiagnosticModule : IDiagnosticModule
         // are kept.
         try
         {
-            var (rawStatus, rawLoad) = _runtimeReader.ReadStatusAndLoad();
-            status = rawStatus;
-            load = rawLoad;
+            (status, load) = _runtimeReader.ReadStatusAndLoad();
             tempCelsius = _runtimeReader.TryReadTemperatureCelsius();
             clock = _runtimeReader.ReadClockSpeeds();
         }

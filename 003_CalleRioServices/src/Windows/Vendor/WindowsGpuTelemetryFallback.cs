@@ -83,7 +83,7 @@ public sealed class WindowsGpuTelemetryFallback
         // Total dedicated VRAM reuses the value from the GPU inventory scan instead of
         // being read again here.
         TelemetryValue vramTotal = adapter.VramBytes is > 0
-            ? TelemetryValue.Detected((double)adapter.VramBytes.Value, ConfidenceLevel.Medium, VramCapacitySource)
+            ? TelemetryValue.Detected(adapter.VramBytes.Value, ConfidenceLevel.Medium, VramCapacitySource)
             : TelemetryValue.NotAvailable(VramCapacitySource);
 
         return new GpuTelemetrySnapshot
