@@ -5,7 +5,7 @@ using CalleRio.Core.Models;
 namespace CalleRio.Core.Rules;
 
 /// <summary>
-/// Deterministic rules for the installed-driver review slice: resolves each device's
+/// Deterministic rules for the installed-driver review: resolves each device's
 /// publisher against the offline official-source registry
 /// (<see cref="OfficialSourceRegistry"/>) — whole-word alias match only, never a
 /// guessed URL — and recomputes the version comparison against any known official version.
